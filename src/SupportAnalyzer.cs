@@ -28,15 +28,17 @@ internal static class SupportAnalyzer
         var info = new SourceInfo { AnalyzedAt = Time.time };
         var material = Stability.Material(piece);
         var center = Stability.CenterOfMass(piece);
-        var offers = new List<(WearNTear Piece, float Offer)>();
+        var offers = new List<(WearNTear Piece, Vector3 Center, float Offer)>();
         WearNTear? best = null;
+        var bestCenter = center;
         var bestOffer = 0f;
         foreach (var other in WearNTear.GetAllInstances())
         {
             if (other == piece || !Stability.UsesSupport(other) || !Touches(piece, other)) continue;
-            var offer = Offer(other, center, material);
-            offers.Add((other, offer));
-            if (offer > bestOffer) (best, bestOffer) = (other, offer);
+            var otherCenter = Stability.CenterOfMass(other);
+            var offer = Offer(Stability.Support(other), otherCenter - center, material);
+            offers.Add((other, otherCenter, offer));
+            if (offer > bestOffer) (best, bestCenter, bestOffer) = (other, otherCenter, offer);
         }
 
         var support = Stability.Support(piece);
@@ -52,11 +54,11 @@ internal static class SupportAnalyzer
 
         info.A = best;
         info.Value = bestOffer;
-        var towardA = Stability.CenterOfMass(best) - center;
-        foreach (var (other, offer) in offers)
+        var towardA = bestCenter - center;
+        foreach (var (other, otherCenter, offer) in offers)
         {
             if (other == best || Mathf.Abs(offer - bestOffer) > Tolerance) continue;
-            if (Vector3.Dot(Stability.CenterOfMass(other) - center, towardA) >= 0f) continue;
+            if (Vector3.Dot(otherCenter - center, towardA) >= 0f) continue;
             info.B = other;
             break;
         }
@@ -65,13 +67,13 @@ internal static class SupportAnalyzer
         return info;
     }
 
-    private static float Offer(WearNTear from, Vector3 to, MaterialInfo material)
+    /// <summary>What a neighbour with the given support, offset d from the piece, offers it.</summary>
+    private static float Offer(float support, Vector3 d, MaterialInfo material)
     {
-        var d = Stability.CenterOfMass(from) - to;
         // 0 for a neighbour level beside the piece, 1 for one straight below or above.
         var steepness = Mathf.Atan2(Mathf.Abs(d.y), Mathf.Sqrt(d.x * d.x + d.z * d.z)) / (Mathf.PI / 2f);
         var loss = Mathf.Lerp(material.HorizontalLoss, material.VerticalLoss, steepness);
-        return Mathf.Min(material.Max, Stability.Support(from) - material.Max * loss);
+        return Mathf.Min(material.Max, support - material.Max * loss);
     }
 
     private static bool Touches(WearNTear a, WearNTear b)

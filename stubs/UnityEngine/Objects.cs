@@ -139,8 +139,8 @@ public static class Time
 
 public static class Screen
 {
-    public static int width { get; set; } = 1920;
-    public static int height { get; set; } = 1080;
+    public static int width { get; } = 1920;
+    public static int height { get; } = 1080;
 }
 
 public enum KeyCode { None, LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt, F7, F8, F9 }
