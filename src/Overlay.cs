@@ -159,7 +159,7 @@ internal sealed class Overlay : MonoBehaviour
         var radiusSq = radius * radius;
 
         // Counts on-screen pieces beyond Radius; it becomes m_hiddenByRadius.
-        var inRange = 0;
+        var beyondRadius = 0;
         var candidates = new List<KeyValuePair<float, WearNTear>>();
         foreach (var wnt in WearNTear.GetAllInstances())
         {
@@ -167,14 +167,14 @@ internal sealed class Overlay : MonoBehaviour
             var position = Stability.CenterOfMass(wnt);
             if (!IsOnScreen(camera, position)) continue;
             // Squared distances compared with the squared radius, e.g. 30 m gives 900.
-            var distance = (position - cameraPosition).sqrMagnitude;
-            if (distance > radiusSq)
+            var distanceSq = (position - cameraPosition).sqrMagnitude;
+            if (distanceSq > radiusSq)
             {
-                inRange++;
+                beyondRadius++;
                 continue;
             }
 
-            candidates.Add(new KeyValuePair<float, WearNTear>(distance, wnt));
+            candidates.Add(new KeyValuePair<float, WearNTear>(distanceSq, wnt));
         }
 
         // Nearest first, so MaxPieces keeps the closest pieces.
@@ -183,7 +183,7 @@ internal sealed class Overlay : MonoBehaviour
         // E.g. 250 candidates with MaxPieces 200 gives 50 hidden. Pieces skipped by
         // HideFullySupported below count in neither total.
         m_hiddenByLimit = Mathf.Max(0, candidates.Count - max);
-        m_hiddenByRadius = inRange;
+        m_hiddenByRadius = beyondRadius;
 
         var snapshotActive = Snapshot.Active;
 
